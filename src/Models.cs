@@ -35,6 +35,21 @@ namespace sElogak
 
     }
 
+    public class Step01
+    {
+        [System.Xml.Serialization.XmlElement("itm01")]
+        public Step01Itm01[] itm01 { get; set; }
+    }
+
+    public class Step01Itm01
+    {
+        public string etos { get; set; }
+        public string trimhno { get; set; }
+
+        [System.Xml.Serialization.XmlElement("mhniaia")]
+        public Step01Itm01Mhniaia[] mhniaia { get; set; }
+    }
+
     public class Step01Itm01Mhniaia
     {
 
