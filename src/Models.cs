@@ -30,6 +30,10 @@ namespace sElogak
         public string mDBName { get; set; }
         public string mDBUserName { get; set; }
         public string mDBPassword { get; set; }
+        /// <summary>
+        /// Optional address of the portal's start page; when absent the portal's own address is used.
+        /// </summary>
+        public string mStartPage { get; set; }
 
         public Step01 Step01 { get; set; }
 
