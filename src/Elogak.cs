@@ -491,6 +491,7 @@ namespace sElogak
         void GoToMainPanel(elgak m_pre)
         {
             string startPage = "https://srv-web.elogak.gr/artemis/";
+            if (!string.IsNullOrEmpty(m_pre.mStartPage)) startPage = m_pre.mStartPage;
             mlog("Procedure Started");
             driver.Navigate().GoToUrl(startPage);
             // The producer login link opens the sign-in page in another window, which openNewTab
