@@ -86,10 +86,10 @@ namespace sElogak
                             wait.Until(d => d.FindElements(By.Id("MainContent_btnOkConfirmDeletion")).Count > 0);
                             driver.FindElement(By.Id("MainContent_btnOkConfirmDeletion")).Click();
                             // The recursive call starts the whole item list over against the
-                            // refreshed list, so it also files every item; the loop breaks because
-                            // the rows read before the deletion no longer match the page.
+                            // refreshed list, so it also files every item and nothing is left to
+                            // do here.
                             FillStep01Itm01(m_pre);
-                            break;
+                            return;
                         }
                     }
                 }
