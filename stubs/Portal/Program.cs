@@ -104,7 +104,7 @@ namespace Portal
                 case "decl":
                     return "<p>" + Encode(Describe(d)) + "</p>" + (query["confirm"] == null
                         ? $"<a id='MainContent_btnDelete' href='decl?id={d.id}&confirm=1'>Διαγραφή</a>"
-                        : $"<form method='post' action='delete?id={d.id}'>Να διαγραφεί η δήλωση; <button id='MainContent_btnOkConfirmDeletion'>OK</button></form>");
+                        : $"Να διαγραφεί η δήλωση; <a id='MainContent_btnOkConfirmDeletion' href='delete?id={d.id}'>OK</a>");
                 case "delete":
                     declarations.Remove(d);
                     return Saved("Διαγραφή", d, "main", response);
@@ -136,13 +136,17 @@ namespace Portal
             }
         }
 
+        /// <summary>
+        /// Submitting and confirming a deletion are links, whose navigation has begun when the click
+        /// returns: the program reads the main panel right after these clicks, without waiting.
+        /// </summary>
         static string Months(Declaration d)
         {
             return "<table>" + string.Concat(d.lines.Select((m, k) =>
                     $"<tr><td><input type='button' value='Αγοραστές' onclick=\"location='edit?id={d.id}&m={k}'\"></td><td>{Upper(m.values[0] ?? "")}</td><td>{Encode(string.Join(" ", m.values.Skip(1)))}</td></tr>"
                     + string.Concat(m.lines.Select(b => "<tr><td></td><td></td><td>" + Encode(string.Join(" ", b.values)) + "</td></tr>"))))
                 + $"</table><a id='{edit}btnShowMonthlyDeliveryPopup' href='edit?id={d.id}&show=month'>Νέος Μήνας</a>"
-                + $"<form method='post' action='submit?id={d.id}'><button id='MainContent_btnSubmit'>Υποβολή</button></form>";
+                + $" <a id='MainContent_btnSubmit' href='submit?id={d.id}'>Υποβολή</a>";
         }
 
         static string MonthPopup(Declaration d)
