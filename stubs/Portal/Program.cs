@@ -47,7 +47,7 @@ namespace Portal
             { "comboIsOrganic", yesNo },
         };
         // Tax number and name of each buyer, one per line; a tax number may stand for several buyers.
-        static readonly string[][] buyers = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "buyers.txt")).Select(l => l.Split(';')).ToArray();
+        static readonly string[][] buyers = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "buyers.txt")).Where(l => !l.StartsWith("#")).Select(l => l.Split(';')).ToArray();
         static readonly XmlSerializer store = new XmlSerializer(typeof(List<Declaration>));
         static List<Declaration> declarations = new List<Declaration>();
 
