@@ -71,7 +71,7 @@ namespace sElogak
                 bool hasDeleted = false;
                 if (CheckIfExist("/html[1]/body[1]/form[1]/div[3]/div[2]/div[2]/table[1]/tbody[1]/tr[1]/td[1]/div[1]/div[1]/table[1]/tbody[1]/tr[2]"))
                 {
-                    ReadOnlyCollection<IWebElement> trs = driver.FindElements(By.XPath("/html[1]/body[1]/form[1]/div[3]/div[2]/div[2]/table[1]/tbody[1]/tr[1]/td[1]/div[1]/div[1]/table[1]/tbody[1]/tr[2]"));
+                    ReadOnlyCollection<IWebElement> trs = driver.FindElements(By.XPath("/html[1]/body[1]/form[1]/div[3]/div[2]/div[2]/table[1]/tbody[1]/tr[1]/td[1]/div[1]/div[1]/table[1]/tbody[1]/tr[position()>1]"));
                     foreach (var tr in trs)
                     {
                         // Matching is by substring, so the year and quarter text from the XML only

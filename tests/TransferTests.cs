@@ -31,6 +31,9 @@ namespace sElogak.Tests
             int n = Enumerable.Range(99, 100).First(i => !File.Exists("/tmp/.X11-unix/X" + i) && !File.Exists("/tmp/.X" + i + "-lock"));
             Environment.SetEnvironmentVariable("DISPLAY", ":" + n);
             Environment.SetEnvironmentVariable("RUN_DIR", run);
+            // An earlier year's declaration stands first on the stand-in, before those of the runs.
+            Directory.CreateDirectory(run);
+            File.WriteAllText(Path.Combine(run, "portal.xml"), "<ArrayOfDeclaration><Declaration><values><string>2025</string><string>4ο Τρίμηνο</string><string>EL-41-0123</string></values><id>1</id><submitted>true</submitted></Declaration></ArrayOfDeclaration>");
             Process xvfb = Process.Start("Xvfb", ":" + n + " -screen 0 1280x1024x24");
             var done = new CancellationTokenSource();
             Task presser = Task.Run(() =>
