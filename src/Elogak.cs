@@ -109,6 +109,7 @@ namespace sElogak
                     driver.FindElement(By.XPath("//ul[@id='MainContent_comboPeriod_comboPeriod_OptionList']/li[contains(text(), '" + item.trimhno + "')]")).Click();
                     driver.FindElement(By.Id("MainContent_comboELs_comboELs_Button")).Click();
                     mDelay(minSpeed);
+                    driver.FindElement(By.XPath("//ul[@id='MainContent_comboELs_comboELs_OptionList']/li[1]")).Click();
                     driver.FindElement(By.Id("MainContent_btnSave")).Click();
 
                     EisagoghMhnieasDhloshs(item);

@@ -73,12 +73,12 @@ namespace sElogak.Tests
         }
 
         /// <summary>
-        /// What the stand-in prints for a declaration of the quarter: its header, then each month
-        /// with its figures and buyers, in the order that the settings give them.
+        /// What the stand-in prints for a declaration of the quarter: its header with a unit chosen,
+        /// then each month with its figures and buyers, in the order that the settings give them.
         /// </summary>
         static string Pattern(Step01Itm01 item)
         {
-            return "^" + Regex.Escape(item.etos + " " + item.trimhno + " ") + "[^:]*: " + string.Join(" \\| ", item.mhniaia.Select(m =>
+            return "^" + Regex.Escape(item.etos + " " + item.trimhno + " ") + "[^:]+: " + string.Join(" \\| ", item.mhniaia.Select(m =>
                 Regex.Escape(string.Join(" ", m.mhnas, m.proion, m.posothta, m.arithmos_zvvn, m.protos_agorasths, m.mh_bio, m.bio, m.posothta_meta, m.neara_zva, m.oikiakh, m.katastrofh))
                 + string.Concat(m.agorasths.Select(a => " \\[" + Regex.Escape(a.afm_agorasth) + " [^\\]]* " + Regex.Escape(string.Join(" ", a.bio, a.posothta, a.axia)) + "\\]")))) + "$";
         }

@@ -110,7 +110,7 @@ namespace Portal
                     return Saved("Διαγραφή", d, "main", response);
                 case "new":
                     return "<form method='post' action='save'><h2 id='MainContent_lblPageHeader'>Νέα Δήλωση Παράδοσης</h2>"
-                        + Field("MainContent_", "comboYear", null) + Field("MainContent_", "comboPeriod", null) + Field("MainContent_", "comboELs", options["comboELs"][0])
+                        + Field("MainContent_", "comboYear", null) + Field("MainContent_", "comboPeriod", null) + Field("MainContent_", "comboELs", null)
                         + "<button id='MainContent_btnSave'>Αποθήκευση</button></form>";
                 case "save":
                     d = new Declaration { id = declarations.Select(x => x.id).DefaultIfEmpty().Max() + 1, values = headerFields.Select(n => form[n]).ToArray() };
