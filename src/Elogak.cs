@@ -222,12 +222,12 @@ namespace sElogak
         /// Polls every four speed units and recurses until the element is gone, with no upper bound
         /// on the wait.
         /// </summary>
-        private void WaitToDisappear(string xpath)
+        private void WaitToDisappear(string id)
         {
-            if (CheckIfExist(xpath))
+            if (IsElementPresent(By.Id(id)))
             {
                 mDelay(mSpeed * 4);
-                WaitToDisappear(xpath);
+                WaitToDisappear(id);
             }
         }
         private void checkAndWait(string id, string val)
