@@ -324,7 +324,7 @@ namespace sElogak
             {
                 // When nothing matches, the list is highlighted red and the user picks the value
                 // by hand; the colour is reset after OK.
-                IWebElement noVal = options[1].FindElement(By.XPath("./.."));
+                IWebElement noVal = options[0].FindElement(By.XPath("./.."));
                 IJavaScriptExecutor executor1 = (IJavaScriptExecutor)driver;
                 executor1.ExecuteScript("arguments[0].style.backgroundColor='red';", noVal);
                 IWebElement noValPare = noVal.FindElement(By.XPath("./.."));
