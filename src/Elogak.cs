@@ -370,7 +370,7 @@ namespace sElogak
             string xml = "";
             XmlSerializer serializer;
 
-            // Application.Exit does not stop this method, so the read below still runs when the
+            // Application.Exit does not stop this method, so the process is ended here when the
             // file is absent.
             if (!File.Exists(Application.StartupPath + "\\sample.xml"))
             {
@@ -378,6 +378,7 @@ namespace sElogak
                 mlog(mEr);
                 MessageBox.Show(mEr, @"Προσοχή!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Application.Exit();
+                Environment.Exit(1);
             }
 
             using (StreamReader stream = new StreamReader(Application.StartupPath + "\\sample.xml"))
