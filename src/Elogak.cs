@@ -482,8 +482,9 @@ namespace sElogak
 
         private void closeApplication()
         {
-            // Kills every chromedriver process on the machine by name, not only the one started
-            // here.
+            // Firefox and Internet Explorer are quit through their driver; every chromedriver process
+            // on the machine is killed by name, not only the one started here.
+            if (!(driver is ChromeDriver)) driver?.Quit();
             Process[] ps = Process.GetProcessesByName("chromedriver");
             foreach (Process p in ps) p.Kill();
             mlog("chromedriver Killed");
