@@ -325,12 +325,11 @@ namespace sElogak
                 // When nothing matches, the list is highlighted red and the user picks the value
                 // by hand; the colour is reset after OK.
                 IWebElement noVal = options[0].FindElement(By.XPath("./.."));
-                IJavaScriptExecutor executor1 = (IJavaScriptExecutor)driver;
-                executor1.ExecuteScript("arguments[0].style.backgroundColor='red';", noVal);
+                js.ExecuteScript("arguments[0].style.backgroundColor='red';", noVal);
                 IWebElement noValPare = noVal.FindElement(By.XPath("./.."));
                 noValPare = noValPare.FindElement(By.XPath("./label[1]"));
                 MessageBox.Show("Παρακαλώ επιλέξτε τιμή στο πεδίο " + noValPare.Text + " και ΜΕΤΑ πατήστε OK");
-                executor1.ExecuteScript("arguments[0].style.backgroundColor='white';", noVal);
+                js.ExecuteScript("arguments[0].style.backgroundColor='white';", noVal);
             }
         }
         private void findAndClickOptionByValue(string findval, string optionsXpath)
@@ -353,15 +352,13 @@ namespace sElogak
         private void setValueOfElementXpath(string xPath, string mValue)
         {
             IWebElement aFileUploader = driver.FindElement(By.XPath(xPath));
-            IJavaScriptExecutor executor1 = (IJavaScriptExecutor)driver;
-            executor1.ExecuteScript("arguments[0].value=arguments[1];", aFileUploader, mValue);
+            js.ExecuteScript("arguments[0].value=arguments[1];", aFileUploader, mValue);
         }
 
         private void setValueOfElementId(string id, string mValue)
         {
             IWebElement aFileUploader = driver.FindElement(By.Id(id));
-            IJavaScriptExecutor executor1 = (IJavaScriptExecutor)driver;
-            executor1.ExecuteScript("arguments[0].value=arguments[1];", aFileUploader, mValue);
+            js.ExecuteScript("arguments[0].value=arguments[1];", aFileUploader, mValue);
         }
 
         elgak LoadSettings()
