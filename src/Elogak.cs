@@ -429,7 +429,7 @@ namespace sElogak
         /// </summary>
         void mDelay(int aDelay = 1000)
         {
-            System.Threading.Thread.Sleep(aDelay);
+            Thread.Sleep(aDelay);
         }
 
         /// <summary>
@@ -501,7 +501,7 @@ namespace sElogak
             mDelay(mSpeed * 10);
             openNewTab();
             mDelay(minSpeed);
-            wait.Until(d => d.FindElements(By.Id("j_username")).Count() > 0);
+            wait.Until(d => d.FindElements(By.Id("j_username")).Count > 0);
             // Credentials and the submit click go through JavaScript, passed as script arguments
             // rather than typed.
             js.ExecuteScript("document.getElementById('j_username').value = arguments[0];", m_pre.mUsername);
